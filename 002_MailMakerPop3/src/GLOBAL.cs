@@ -15,6 +15,8 @@ namespace MailMakerPop3 {
 
 		public static string error;
 
+		public static string ETerminationOK = "+OK";
+
 		public static FormMail fmail = new FormMail();
 
 		public static string dirHost;

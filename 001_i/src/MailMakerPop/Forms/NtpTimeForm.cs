@@ -141,6 +141,32 @@ namespace MailMakerPop
             System.Windows.Forms.Application.DoEvents();
             myThread.Abort();
         }
+
+        private void ThreadProc(object obj)
+        {
+            Param2 prm = obj as Param2;
+            try
+            {
+                //SNTP クライアント要求 (LI = 0, VN = 3, Mode = 3)
+                byte[] ntpData = new byte[48];
+                ntpData[0] = 0x1B;
+                System.Net.Sockets.UdpClient udp = new System.Net.Sockets.UdpClient();
+                udp.Client.ReceiveTimeout = 10000;
+                udp.Connect(prm.serverName, 123);
+                udp.Send(ntpData, ntpData.Length);
+                System.Net.IPEndPoint remoteEP = null;
+                ntpData = udp.Receive(ref remoteEP);
+                udp.Close();
+
+                //送信タイムスタンプ (40 バイト目から、1900/01/01 からの秒)
+                ulong seconds = (ulong)ntpData[40] << 24 | (ulong)ntpData[41] << 16 | (ulong)ntpData[42] << 8 | ntpData[43];
+                System.DateTime t = new System.DateTime(1900, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddSeconds(seconds);
+                SetText(t.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss"));
+            }
+            catch (System.Exception ex)
+            {
+            }
+        }
     }
 
 
