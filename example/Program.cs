@@ -22,17 +22,23 @@ static class Program
             if (f.Length < 2) continue;
             try
             {
-                if (!objects.ContainsKey(f[0]))
+                // "Class<TAB>new<TAB>arg..." creates the class anew with string arguments, e.g. FileClass's encoding
+                bool create = f[1] == "new";
+                if (create || !objects.ContainsKey(f[0]))
                 {
                     Type t = lib.GetType(f[0]) ?? lib.GetType("MailMakerPop." + f[0]) ?? lib.GetType("MailMakerPop3." + f[0]);
-                    objects[f[0]] = Activator.CreateInstance(t, true);
+                    object[] ctorArgs = create ? f.Skip(2).ToArray<object>() : new object[0];
+                    objects[f[0]] = Activator.CreateInstance(t, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, ctorArgs, null);
                 }
-                object o = objects[f[0]];
-                MethodInfo m = o.GetType().GetMethods().First(x => x.Name == f[1] && x.GetParameters().Length == f.Length - 2);
-                object[] args = m.GetParameters().Select((p, i) => Convert(f[i + 2], p.ParameterType)).ToArray();
-                object r = m.Invoke(o, args);
-                if (m.ReturnType != typeof(void))
-                    Console.WriteLine(r is byte[] b ? Encoding.UTF8.GetString(b) : r);
+                if (!create)
+                {
+                    object o = objects[f[0]];
+                    MethodInfo m = o.GetType().GetMethods().First(x => x.Name == f[1] && x.GetParameters().Length == f.Length - 2);
+                    object[] args = m.GetParameters().Select((p, i) => Convert(f[i + 2], p.ParameterType)).ToArray();
+                    object r = m.Invoke(o, args);
+                    if (m.ReturnType != typeof(void))
+                        Console.WriteLine(r is byte[] b ? Encoding.UTF8.GetString(b) : r);
+                }
             }
             catch (Exception ex)
             {

@@ -63,6 +63,50 @@ public class PopTests
         finally { p.PopClose(); }
     }
 
+    [Theory]
+    [InlineData("127.0.0.1", 11110, 0)]
+    [InlineData("localhost", 11995, 1)]
+    public void GetMail_i_reads_the_whole_mail_at_once(string host, int port, int ssl)
+    {
+        string big = Plain + string.Concat(Enumerable.Repeat("0123456789 line ends with a dot.\r\n", 200));
+        Deliver(big);
+        var p = new PopMailMain();
+        try
+        {
+            p.Connect(host, port, ssl, "test", "secret");
+            Assert.Matches("^[0-9a-f]{16}$", p.mUIDLn("1"));
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            string mail = p.GetMail_i("1");
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 5000);
+            Assert.StartsWith("+OK", mail);
+            Assert.EndsWith(big.Replace("\r\n.", "\r\n..") + ".\r\n", mail);
+            p.MMpWindow("show");
+            GLOBAL.fm1.Controls.OfType<Button>().First(b => b.Text == "RUN").PerformClick();
+            Assert.Equal("+OK", p.GetMail_i("1"));
+            Assert.Equal("+OK", GLOBAL.fm1.listBox1.Items.Cast<string>().Last());
+        }
+        finally { p.PopClose(); p.MMpWindow("hide"); }
+    }
+
+    [Fact]
+    public void GetMail_Binary_saves_the_raw_mail_to_a_file()
+    {
+        Deliver(Plain);
+        var p = new PopMailMain();
+        string full = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "sub", "m1.eml");
+        try
+        {
+            p.Connect("127.0.0.1", 11110, 0, "test", "secret");
+            string uidl = p.mUIDLn("1");
+            string saved = p.GetMail_Binary("1");
+            Assert.Equal(Path.Combine(Application.StartupPath, "Local", "127.0.0.1", uidl + ".txt"), saved);
+            Assert.EndsWith(Plain.Replace("\r\n.", "\r\n..") + ".\r\n", File.ReadAllText(saved));
+            Assert.Equal(full, p.GetMail_Binary2("1", full));
+            Assert.EndsWith(Plain.Replace("\r\n.", "\r\n..") + ".\r\n", File.ReadAllText(full));
+        }
+        finally { p.PopClose(); Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(full)), true); }
+    }
+
     [Fact]
     public void MMpWindow_shows_and_CLOSE_hides_the_progress_window()
     {

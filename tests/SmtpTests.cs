@@ -42,3 +42,22 @@ public class SmtpTests
         Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("attached")), mail);
     }
 }
+
+public class FileTests
+{
+    [Theory]
+    [InlineData("utf-8")]
+    [InlineData("shift_jis")]
+    public void FileWrite_then_FileRead_gives_the_text_back(string encoding)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var f = new FileClass(encoding);
+        Assert.Equal("OK", f.FileWrite(Path.Combine(dir, "new", "a.txt"), "日本語\rline 2"));
+        Assert.Equal("日本語\rline 2", f.FileRead(Path.Combine(dir, "new", "a.txt")));
+        Assert.Equal("日本語\r\nline 2", File.ReadAllText(Path.Combine(dir, "new", "a.txt"), Encoding.GetEncoding(encoding)));
+        Directory.Delete(dir, true);
+        var b = new MyBase64str(encoding);
+        Assert.Equal("日本語", b.Decode64(b.Encode64("日本語")));
+        Assert.Equal(Convert.ToBase64String(Encoding.GetEncoding(encoding).GetBytes("日本語")), b.Encode64("日本語"));
+    }
+}

@@ -42,7 +42,7 @@ namespace MailMakerPop3
 			string result = "OK";
 			try
 			{
-				Regex regex = new Regex("^.*\\\\", RegexOptions.IgnoreCase);
+				Regex regex = new Regex("^.*[\\\\/]", RegexOptions.IgnoreCase);
 				Match match = regex.Match(path);
 				Directory.CreateDirectory(match.Value);
 				using (StreamWriter streamWriter = new StreamWriter(path, false, this.enc))

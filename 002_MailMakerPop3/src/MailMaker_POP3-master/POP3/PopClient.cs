@@ -525,7 +525,7 @@ namespace MailMakerPop3
 
         public string ReadRowData_BinaryWriter(string num)
         {
-            Regex r = new Regex(@"(?<=\+)(\d+)", RegexOptions.IgnoreCase);
+            Regex r = new Regex(@"(?<=\+OK\s+\d+\s+)(\d+)", RegexOptions.IgnoreCase);
             Match m = r.Match(GLOBAL.popx.GetListn(num));
             string length = m.Groups[1].Value;
 
@@ -552,7 +552,7 @@ namespace MailMakerPop3
             StringBuilder builder = new StringBuilder();
             int av = 0;
 
-            string directory = Application.StartupPath + @"\Local\" + GLOBAL.dirHost + @"\" + GLOBAL.dirUser;
+            string directory = Path.Combine(Application.StartupPath, "Local", GLOBAL.dirHost, GLOBAL.dirUser);
             Directory.CreateDirectory(directory);
             String UIDLdir = GLOBAL.UIDL;
             UIDLdir = UIDLdir.Replace(@"\", @"%2F");
@@ -567,7 +567,7 @@ namespace MailMakerPop3
             UIDLdir = UIDLdir.Replace(@"`", @"%27");
             UIDLdir = UIDLdir.Replace(@":", @"%3B");
 
-            using (FileStream input = new FileStream(directory + @"\" + UIDLdir + ".txt", FileMode.Create))
+            using (FileStream input = new FileStream(Path.Combine(directory, UIDLdir + ".txt"), FileMode.Create))
             {
 
                 BinaryWriter writer = new BinaryWriter(input);
@@ -663,11 +663,11 @@ namespace MailMakerPop3
                             }
 
                             d4 = d3 + d2;
-                            Regex rxd4 = new Regex(@"\.(\r\n)", RegexOptions.IgnoreCase);
+                            Regex rxd4 = new Regex(@"\r\n\.(\r\n)$", RegexOptions.IgnoreCase);
                             MatchCollection mclistd4 = rxd4.Matches(d4);
                             if (mclistd4.Count != 0)
                             {
-                                rxd4 = new Regex(@"\r\n\r\n\.(\r\n)", RegexOptions.Singleline);
+                                rxd4 = new Regex(@"(\r\n)", RegexOptions.Singleline);
                                 string sd4 = rxd4.Replace(mclistd4[0].Value, string.Empty);
                                 if (sd4 == ".")
                                 {
@@ -705,7 +705,7 @@ namespace MailMakerPop3
 
         public string ReadRowData_BinaryWriter2(string num, string fullPath)
         {
-            Regex r = new Regex(@"(?<=\+)(\d+)", RegexOptions.IgnoreCase);
+            Regex r = new Regex(@"(?<=\+OK\s+\d+\s+)(\d+)", RegexOptions.IgnoreCase);
             Match m = r.Match(GLOBAL.popx.GetListn(num));
             string length = m.Groups[1].Value;
 
@@ -734,7 +734,7 @@ namespace MailMakerPop3
             string folderPath = Path.GetDirectoryName(fullPath);
             Directory.CreateDirectory(folderPath);
             string fileName = Path.GetFileName(fullPath);
-            using (FileStream input = new FileStream(folderPath + "\\" + fileName, FileMode.Create))
+            using (FileStream input = new FileStream(Path.Combine(folderPath, fileName), FileMode.Create))
             {
                 BinaryWriter writer = new BinaryWriter(input);
 
@@ -829,11 +829,11 @@ namespace MailMakerPop3
                             }
 
                             d4 = d3 + d2;
-                            Regex rxd4 = new Regex(@"\.(\r\n)", RegexOptions.IgnoreCase);
+                            Regex rxd4 = new Regex(@"\r\n\.(\r\n)$", RegexOptions.IgnoreCase);
                             MatchCollection mclistd4 = rxd4.Matches(d4);
                             if (mclistd4.Count != 0)
                             {
-                                rxd4 = new Regex(@"\r\n\r\n\.(\r\n)", RegexOptions.Singleline);
+                                rxd4 = new Regex(@"(\r\n)", RegexOptions.Singleline);
                                 string sd4 = rxd4.Replace(mclistd4[0].Value, string.Empty);
                                 if (sd4 == ".")
                                 {
@@ -870,7 +870,7 @@ namespace MailMakerPop3
         {
             string response = string.Empty;
 
-            Regex r = new Regex(@"(?<=\+)(\d+)", RegexOptions.IgnoreCase);
+            Regex r = new Regex(@"(?<=\+OK\s+\d+\s+)(\d+)", RegexOptions.IgnoreCase);
             Match m = r.Match(GLOBAL.popx.GetListn(num));
             string length = m.Groups[1].Value;
 
@@ -955,7 +955,7 @@ namespace MailMakerPop3
                     try
                     {
                         d3 = d2;
-                        d2 = System.Text.Encoding.GetEncoding(enc).GetString(p1, 0, av);
+                        d2 = (enc == "" ? GLOBAL.enc : System.Text.Encoding.GetEncoding(enc)).GetString(p1, 0, av);
                         builder.Append(d2);
 
                         if (d1 == d2)
@@ -985,11 +985,11 @@ namespace MailMakerPop3
                         }
 
                         d4 = d3 + d2;
-                        Regex rxd4 = new Regex(@"\.(\r\n)", RegexOptions.IgnoreCase);
+                        Regex rxd4 = new Regex(@"\r\n\.(\r\n)$", RegexOptions.IgnoreCase);
                         MatchCollection mclistd4 = rxd4.Matches(d4);
                         if (mclistd4.Count != 0)
                         {
-                            rxd4 = new Regex(@"\r\n\r\n\.(\r\n)", RegexOptions.Singleline);
+                            rxd4 = new Regex(@"(\r\n)", RegexOptions.Singleline);
                             string sd4 = rxd4.Replace(mclistd4[0].Value, string.Empty);
                             if (sd4 == ".")
                             {
