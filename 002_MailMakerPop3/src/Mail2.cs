@@ -104,7 +104,7 @@ namespace MailMakerPop3
 			{
 				MailHeader2 mailHeader = new MailHeader2(this.headerArrayList[l].ToString());
 				string text = mailHeader["Content-Type"][0];
-				Regex regex = new Regex("^[ \t]*([^\r\n;]+)", RegexOptions.IgnoreCase);
+				Regex regex = new Regex("^[^:]*:[ \t]*([^\r\n;]+)", RegexOptions.IgnoreCase);
 				Match match = regex.Match(text);
 				string value = match.Groups[1].Value;
 				regex = new Regex("charset=(\"?)([^\r\n]*)\\1", RegexOptions.IgnoreCase);
@@ -123,7 +123,7 @@ namespace MailMakerPop3
 					text2 = "ISO-2022-JP";
 				}
 				string text3 = mailHeader["Content-Transfer-Encoding"][0];
-				regex = new Regex("^[ \t]*([^\r\n;]+)", RegexOptions.IgnoreCase);
+				regex = new Regex("^[^:]*:[ \t]*([^\r\n;]+)", RegexOptions.IgnoreCase);
 				match = regex.Match(text3);
 				string value2 = match.Groups[1].Value;
 				this.ContentTypeArrayList.Add(value);
@@ -163,38 +163,38 @@ namespace MailMakerPop3
 			string value = match.Groups[1].Value;
 			value = Regex.Replace(value, "\r\n[ \t]+", " ");
 			string value2 = match.Groups[2].Value;
-			regex = new Regex("Content-Type:[ \t]*multipart/.*?\\b(?:boundary=)([^\r\n]*)", RegexOptions.IgnoreCase);
+			regex = new Regex("Content-Type:[ \t]*multipart/.*?\\b(?:boundary=)([^\r\n\"]*)", RegexOptions.IgnoreCase);
 			match = regex.Match(value);
-			bool flag = match.Groups[2].Value == string.Empty;
+			bool flag = match.Groups[1].Value == string.Empty;
 			if (flag)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/.*?\\bboundary=\"(.*?)\"", RegexOptions.IgnoreCase);
 				match = regex.Match(value);
 			}
-			bool flag2 = match.Groups[2].Value == string.Empty;
+			bool flag2 = match.Groups[1].Value == string.Empty;
 			if (flag2)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/.*?\\b(?:boundary=)(.*)", RegexOptions.IgnoreCase);
 				match = regex.Match(value);
 			}
-			bool flag3 = match.Groups[2].Value == string.Empty;
+			bool flag3 = match.Groups[1].Value == string.Empty;
 			if (flag3)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/mixed;\\s+name=\"(.*?)\";?", RegexOptions.IgnoreCase);
 				match = regex.Match(value);
 			}
-			bool flag4 = match.Groups[2].Value == string.Empty;
+			bool flag4 = match.Groups[1].Value == string.Empty;
 			if (flag4)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/related;\\s+name=\"(.*?)\";?", RegexOptions.IgnoreCase);
 				match = regex.Match(value);
 			}
 			int result = 0;
-			bool flag5 = match.Groups[2].Value != string.Empty;
+			bool flag5 = match.Groups[1].Value != string.Empty;
 			if (flag5)
 			{
 				result = 1;
-				string text = match.Groups[2].Value.Replace("\r\n", string.Empty);
+				string text = match.Groups[1].Value.Replace("\r\n", string.Empty);
 				text = text.Replace("?", "\\?");
 				text = text.Replace("(", "\\(");
 				text = text.Replace(")", "\\)");
@@ -208,7 +208,7 @@ namespace MailMakerPop3
 				text = text.Replace("*", "\\*");
 				text = text.Replace(".", "\\.");
 				text = text.Replace("|", "\\|");
-				string pattern = "-*" + text + "\r\n(.*?)\r\n-*" + text + "-*\r\n";
+				string pattern = "(?:-*" + text + "\r\n(.*?)\r\n)+-*" + text + "-*";
 				regex = new Regex(pattern, RegexOptions.Singleline);
 				match = regex.Match(value2);
 				for (int i = 0; i < match.Groups[1].Captures.Count; i++)

@@ -40,7 +40,7 @@ namespace MailMakerPop3
 					name = null;
 				}
 				ArrayList arrayList = new ArrayList();
-				string[] array = text.Replace("\r\n", "\r\n").Split(new char[]
+				string[] array = text.Replace("\r\n", "\n").Split(new char[]
 				{
 					'\n'
 				});
@@ -68,7 +68,7 @@ namespace MailMakerPop3
 			Match match;
 			for (; encodedtext != string.Empty; encodedtext = match.Groups[5].Value)
 			{
-				regex = new Regex("^(.*?=\\?)(.*?)\\?(.*?)\\?(.*?)\\?=(.*)$");
+				regex = new Regex("^(.*?)=\\?(.*?)\\?(.*?)\\?(.*?)\\?=(.*)$");
 				match = regex.Match(encodedtext);
 				bool flag = match.Groups[2].Value == string.Empty || match.Groups[3].Value == string.Empty || match.Groups[4].Value == string.Empty;
 				if (flag)
@@ -124,7 +124,7 @@ namespace MailMakerPop3
 							encodedWord = encodedWord.Replace("_", " ");
 							encodedWord = encodedWord.Replace("\r\n", string.Empty);
 							s = quotedPrintable.QP_iso2022jp(encodedWord);
-							regex = new Regex("^.* \r\n.*\r\n$", RegexOptions.Singleline);
+							regex = new Regex("\r\n$", RegexOptions.Singleline);
 							s = regex.Replace(s, string.Empty);
 							Regex escapeRegex = new Regex("\u001b\\$.*?\u001b.*");
 							MatchCollection escapeMatches = escapeRegex.Matches(s);
@@ -142,7 +142,7 @@ namespace MailMakerPop3
 						encodedWord = encodedWord.Replace("_", " ");
 						encodedWord = encodedWord.Replace("\r\n", string.Empty);
 						s = quotedPrintable.QP_charset(encodedWord);
-						regex = new Regex("^.* \r\n.*\r\n$", RegexOptions.Singleline);
+						regex = new Regex("\r\n$", RegexOptions.Singleline);
 						s = regex.Replace(s, string.Empty);
 						text += s;
 						break;

@@ -21,12 +21,13 @@ OPENSSL_CONF="$here/openssl.cnf" setpriv --reuid=nobody --regid=nogroup --clear-
 smtpd=$!
 sleep 2
 cd - >/dev/null
+stop() {
+  kill $smtpd
+  kill "$(cat "$MMP_DIR/run/master.pid")" "$(cat "$MMP_DIR/chronyd.pid")"
+  rm -f /usr/local/share/ca-certificates/mailmakerpop3-test.crt
+  update-ca-certificates --fresh >/dev/null 2>&1
+  sleep 1
+  rm -rf "$MMP_DIR"
+}
+trap stop EXIT
 "$@"
-rc=$?
-kill $smtpd
-doveadm -c "$MMP_DIR/dovecot.conf" stop 2>/dev/null || kill "$(cat "$MMP_DIR/run/master.pid")"
-kill "$(cat "$MMP_DIR/chronyd.pid")"
-rm -f /usr/local/share/ca-certificates/mailmakerpop3-test.crt
-update-ca-certificates --fresh >/dev/null 2>&1
-rm -rf "$MMP_DIR"
-exit $rc

@@ -26,7 +26,7 @@ namespace MailMakerPop3
 		/// </summary>
 		public string QP_iso2022jp( string encodedtext )
 		{
-			encodedtext = encodedtext.Replace( "\r\n", string.Empty ); 
+			encodedtext = encodedtext.Replace( "=\r\n", string.Empty ); 
 			StringBuilder sb = new StringBuilder();
 
 			System.IO.StringReader sr = new System.IO.StringReader( encodedtext );
@@ -41,7 +41,7 @@ namespace MailMakerPop3
 				StringBuilder jisText = new StringBuilder();
 				while ( encodedtext != string.Empty )
 				{
-					Regex re = new Regex( @"(=1B=24=42)(.*?)(=1B=28=42)(.*)",
+					Regex re = new Regex( @"(?<Before>.*?)=1B=24=42(?<EmbeddedText>.*?)=1B=28=42(?<After>.*)",
 						RegexOptions.IgnoreCase |
 						RegexOptions.Singleline );
 					Match m = re.Match( encodedtext );
@@ -91,7 +91,7 @@ namespace MailMakerPop3
 				
 				while( as2 != string.Empty )
 				{
-					Regex re_ = new Regex( @"(.*?)=(.{2,2})(.*)" ,
+					Regex re_ = new Regex( @"(?<Before>.*?)=(?<EmbeddedText>.{2,2})(?<After>.*)" ,
 						RegexOptions.IgnoreCase |
 						RegexOptions.Singleline );
 					Match m2_ = re_.Match( as2 );
@@ -149,7 +149,7 @@ namespace MailMakerPop3
 			string errAfter = null;
 
 
-			before = before.Replace( "\r\n", string.Empty );
+			before = before.Replace( "=\r\n", string.Empty );
 			before = before.Replace("=20" , " ");
 			before = before.Replace("=09" , "	");
 
@@ -160,7 +160,7 @@ namespace MailMakerPop3
 				
 				while( before != string.Empty )
 				{
-					Regex re = new Regex( @"(.*?)=(.{2,2})(.*)" ,
+					Regex re = new Regex( @"(?<Before>.*?)=(?<EmbeddedText>.*)" ,
 						RegexOptions.IgnoreCase );
 					Match m2 = re.Match( before );
 					se_ = m2.Groups[ "Before" ].Value ;
@@ -169,7 +169,7 @@ namespace MailMakerPop3
 
 					if( hexString == string.Empty )
 					{
-						re = new Regex( @"(.*?)=\r\n(.*)" ,
+						re = new Regex( @"(?<Before>.*?)=\r\n(?<EmbeddedText>.*)" ,
 							RegexOptions.IgnoreCase |
 							RegexOptions.Singleline );
 						m2 = re.Match( before );
@@ -201,7 +201,7 @@ namespace MailMakerPop3
 									}
 									else if( s.Length >= 3 )
 									{
-										re = new Regex( @"(.{2,2})\=(.)(.*)",
+										re = new Regex( @"(?<EmbeddedText>.{2,2})(?<EmbeddedText2>.)(?<After>.*)",
 											RegexOptions.IgnoreCase |
 											RegexOptions.Singleline );
 										m2 = re.Match( s );

@@ -284,7 +284,7 @@ namespace MailMakerPop3
 				{
 					tRt = t;
 				}
-				else if(cte == "8bit" || charset == "shift_jis" || charset == "iso-8859-1" || charset == "iso-2022-jp")
+				else if(cte == "8bit" || charset == "shift_jis" || charset == "iso-8859-1")
 				{
 					
 					switch(cte)
@@ -527,7 +527,7 @@ namespace MailMakerPop3
 				
 
 
-				t4 = MailHeader2.Decode(t4);
+				t4 = GetAttachedFileName(i);
 				t4 = t4.Trim();
 				t4 = t4.Replace(";","");
 
@@ -629,7 +629,7 @@ namespace MailMakerPop3
 				}
 
 
-				t4 = MailHeader2.Decode(t4);
+				t4 = GetAttachedFileName(i);
 				t4 = t4.Trim();
 				t4 = t4.Replace(";","");
 
