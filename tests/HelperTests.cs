@@ -1,5 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using MailMakerPop;
 using Xunit;
 
@@ -44,6 +47,46 @@ public class HelperTests
             Assert.Equal(new DateTime(2222, 3, 4, 3, 0, 0), DateTime.Parse(host.StandardOutput.ReadLine()));
             host.WaitForExit();
         }
+    }
+
+    [Fact]
+    public void Status_window_shows_what_the_UDP_listener_receives_until_stopped()
+    {
+        var st = new ST_Form();
+        Status_icon si = ST_Form.StatusIconInstance;
+        si.UDP_Host_Start2("KEY-1");
+        for (int i = 0; i < 50 && si.CheckActiveUdpListeners(51623) == "0"; i++)
+            Thread.Sleep(100);
+        Assert.Equal("1", si.CheckActiveUdpListeners(51623));
+        Assert.Equal("0", si.UDP_Fire("127.0.0.1", 51623, 51046, "0", "0", "hello"));
+        for (int i = 0; i < 50 && si.Controls["SourceTB"].Text == ""; i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(100);
+        }
+        Application.DoEvents();
+        Assert.Equal("hello", si.Controls["textBox1"].Text);
+        Assert.Equal("127.0.0.1", si.Controls["SourceTB"].Text);
+        si.UDP_Host_Stop();
+        Assert.Equal("0", si.CheckActiveUdpListeners(51623));
+        si.Show();
+        st.Dispose();
+        Assert.False(si.Visible);
+    }
+
+    [Fact]
+    public void XmlMessageCodec_round_trips_a_message_and_reads_the_clipboard_path()
+    {
+        var codec = new XmlMessageCodec();
+        string xml = codec._write("file", "script", "パラメータ");
+        SM_MSG m = codec.DeserializeMessage(xml);
+        Assert.Equal(new[] { "file", "script", "パラメータ" }, new[] { m.File_Name, m.Script_Name, m.parameter });
+        Assert.Null(codec.DeserializeMessage("not xml").parameter);
+        ClipboardPathStore.clpath = Path.GetTempFileName();
+        File.WriteAllText(ClipboardPathStore.clpath, xml);
+        Assert.Equal("パラメータ", codec._read_clpath().parameter);
+        File.Delete(ClipboardPathStore.clpath);
+        Assert.Null(codec._read_clpath().parameter);
     }
 
     [Fact]

@@ -53,6 +53,7 @@ namespace MailMakerPop
             try
             {
                 this.InitializeComponent();
+                this.CreateHandle();
                 f = true;
             }
             finally
