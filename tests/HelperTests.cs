@@ -39,7 +39,7 @@ public class HelperTests
     {
         // a network namespace of its own: the three named servers can't be reached, nothing leaves this machine
         var psi = new ProcessStartInfo("unshare", "-n sh -c 'ip link set lo up; exec mono Example.exe'")
-        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
         using (Process host = Process.Start(psi))
         {
             host.StandardInput.WriteLine("NtpTimeForm\tGet_TimeStamp");
