@@ -23,7 +23,7 @@ public class MimeTests
 
     // nested multiparts with bare boundaries: quoted-printable utf-8 and iso-8859-1, 7bit iso-2022-jp
     const string Nested =
-        "Subject: =?utf-8?Q?caf=C3=A9_cr=C3=A8me?= =?shift_jis?B?k/qWe4zq?=\r\nContent-Type: multipart/mixed; boundary=OUTER\r\n\r\n" +
+        "From: =?UTF-8?Q?J=C3=BCrgen?= <j@example.org>\r\nSubject: =?utf-8?Q?caf=C3=A9_cr=C3=A8me?= =?shift_jis?B?k/qWe4zq?=\r\nContent-Type: multipart/mixed; boundary=OUTER\r\n\r\n" +
         "--OUTER\r\nContent-Type: multipart/alternative; boundary=INNER\r\n\r\n" +
         "--INNER\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: quoted-printable\r\n\r\ncaf=C3=A9 au lait,=\r\n soft\r\nline 2\r\n" +
         "--INNER\r\nContent-Type: text/plain; charset=ISO-2022-JP\r\nContent-Transfer-Encoding: 7bit\r\n\r\n\u001b$BF|K\\8l\u001b(B\r\n" +
@@ -40,6 +40,7 @@ public class MimeTests
         Assert.Equal(" テスト件名", p.mInformation("Subject"));
         p.SetMailForReprocess(Nested);
         Assert.Equal(" café crème日本語", p.mInformation("Subject"));
+        Assert.Equal(" Jürgen <j@example.org>", p.mInformation("From"));
     }
 
     [Fact]
@@ -83,7 +84,9 @@ public class MimeTests
     [Fact]
     public void A_mail_fetched_over_POP3_is_parsed_and_8bit_read_in_its_charset()
     {
-        PopTests.Deliver(Mixed, "Subject: 8bit\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\ncafé 日本\r\n");
+        PopTests.Deliver(Mixed, "Subject: 8bit\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\ncafé 日本\r\n",
+            "Subject: =?ISO-2022-JP?B?" + Convert.ToBase64String(Jis.GetBytes("お知らせ")) + "?=\r\nContent-Type: text/plain; charset=ISO-2022-JP\r\n" +
+            "Content-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Jis.GetBytes("来週の予定です")) + "\r\n");
         var p = new PopMailMain();
         try
         {
@@ -95,6 +98,9 @@ public class MimeTests
             p.GetMail_i("2");
             Assert.Equal("1", p.BodyAnalyzer());
             Assert.StartsWith("café 日本\r\n", p.GetBody(0));
+            p.GetMail_i("3");
+            p.BodyAnalyzer();
+            Assert.Equal("来週の予定です", p.GetBody(0));
         }
         finally { p.PopClose(); }
     }

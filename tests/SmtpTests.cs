@@ -39,6 +39,7 @@ public class SmtpTests
         Assert.Contains("bcc@example.com", mail.Substring(mail.IndexOf("X-RcptTo")));
         Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("body text")), mail);
         Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("file attachment")), mail);
+        Assert.Contains("filename=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(Path.GetFileName(file))), mail);
         Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("attached")), mail);
     }
 }

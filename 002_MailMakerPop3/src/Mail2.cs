@@ -18,6 +18,7 @@ namespace MailMakerPop3
 				mail2txt = regex.Replace(mail2txt, "\r\n");
 			}
 			mail2txt = Regex.Replace(mail2txt, "^From .*?\r\n", string.Empty);
+			mail2txt = Regex.Replace(mail2txt, "\r\n\\.\r\n$", "\r\n");
 			this.preMailHeaderText = Regex.Replace(mail2txt, "^(\r\n)+", "\r\n\r\n");
 			regex = new Regex("^[ \t]*(.*?\r\n\r\n)(.*)$", RegexOptions.Singleline);
 			Match match = regex.Match(this.preMailHeaderText);

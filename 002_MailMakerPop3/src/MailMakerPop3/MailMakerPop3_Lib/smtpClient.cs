@@ -323,7 +323,7 @@ namespace MailMakerPop3
 			{
 				System.Net.Mail.Attachment attachment = new System.Net.Mail.Attachment( st );
 				System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(
-					@"(?<FileName>[^\\]*)$",
+					@"(?<FileName>[^\\/]*)$",
 					System.Text.RegularExpressions.RegexOptions.RightToLeft );
 				System.Text.RegularExpressions.Match m = re.Match( st );
 				attachment.Name = null;

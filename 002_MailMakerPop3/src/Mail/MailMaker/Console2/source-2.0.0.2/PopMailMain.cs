@@ -189,7 +189,7 @@ namespace MailMakerPop3
 			r1 = new Regex( "CONTENT-TYPE:.*" , System.Text.RegularExpressions.RegexOptions.Singleline );
 			te = r1.Replace(te, string.Empty );
 			
-			Regex r = new Regex( @"Subject:(?<TO>.*)" , RegexOptions.Singleline);
+			Regex r = new Regex( @"^[^:]*:(?<TO>.*)" , RegexOptions.Singleline);
 			Match mc = r.Match(te);
 		
 			
