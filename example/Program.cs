@@ -51,7 +51,6 @@ static class Program
     static object Convert(string s, Type t)
     {
         if (t == typeof(int)) return int.Parse(s);
-        if (t == typeof(bool)) return s == "1" || s.ToLower() == "true";
         if (t == typeof(byte[])) return Encoding.UTF8.GetBytes(s);
         return s;
     }
