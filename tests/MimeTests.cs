@@ -79,12 +79,18 @@ public class MimeTests
         Assert.Equal("日本語", p.GetBody(1));
         Assert.Equal("naïve\r\n", p.GetBody(2));
         Assert.Equal("caf\u00e9 au lait\r\n", new QuotedPrintable("utf-8").QP_charset("caf=C3=A9 au lait"));
+        // an escaped equals sign inside the escaped JIS section
+        p.SetMailForReprocess("Content-Type: text/plain; charset=iso-2022-jp\r\nContent-Transfer-Encoding: quoted-printable\r\n\r\n=1B=24=42=3DQ=1B=28=42 end\r\n");
+        p.BodyAnalyzer();
+        Assert.Equal("術 end\r\n", p.GetBody(0));
     }
 
     [Fact]
     public void A_mail_fetched_over_POP3_is_parsed_and_8bit_read_in_its_charset()
     {
-        PopTests.Deliver(Mixed, "Subject: 8bit\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\ncafé 日本\r\n",
+        // characters that cross the reads' chunks, a last character whose byte before CR is a shift_jis lead byte
+        string jp = string.Concat(Enumerable.Repeat("日本語", 700));
+        PopTests.Deliver(Mixed, "Subject: 8bit\r\nContent-Type: text/plain; charset=utf-8; format=flowed\r\nContent-Transfer-Encoding: 8bit\r\n\r\ncafé " + jp + "\r\n",
             "Subject: =?ISO-2022-JP?B?" + Convert.ToBase64String(Jis.GetBytes("お知らせ")) + "?=\r\nContent-Type: text/plain; charset=ISO-2022-JP\r\n" +
             "Content-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Jis.GetBytes("来週の予定です")) + "\r\n");
         var p = new PopMailMain();
@@ -97,7 +103,7 @@ public class MimeTests
             Assert.Equal("本文です", p.GetBody(0));
             p.GetMail_i("2");
             Assert.Equal("1", p.BodyAnalyzer());
-            Assert.StartsWith("café 日本\r\n", p.GetBody(0));
+            Assert.StartsWith("café " + jp + "\r\n", p.GetBody(0));
             p.GetMail_i("3");
             p.BodyAnalyzer();
             Assert.Equal("来週の予定です", p.GetBody(0));

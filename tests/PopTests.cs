@@ -40,6 +40,7 @@ public class PopTests
             p.PopClose();
             Assert.StartsWith("-ERR", p.Connect("127.0.0.1", 11110, 0, "test", "wrong"));
             Assert.Contains(GLOBAL.fm1.listBox1.Items.Cast<string>(), s => s.StartsWith("-ERR"));
+            Assert.Null(p.Connect2(Encoding.ASCII));
         }
         finally { p.PopClose(); }
     }
@@ -80,10 +81,16 @@ public class PopTests
             Assert.InRange(watch.ElapsedMilliseconds, 0, 5000);
             Assert.StartsWith("+OK", mail);
             Assert.EndsWith(big.Replace("\r\n.", "\r\n..") + ".\r\n", mail);
+            Assert.StartsWith("-ERR", p.GetMail_i("9"));
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 5000);
             p.MMpWindow("show");
             GLOBAL.fm1.Controls.OfType<Button>().First(b => b.Text == "RUN").PerformClick();
             Assert.Equal("+OK", p.GetMail_i("1"));
             Assert.Equal("+OK", GLOBAL.fm1.listBox1.Items.Cast<string>().Last());
+            p.SendLine("QUIT");
+            p.ReadLine();
+            Assert.NotEqual("", p.GetMail_i("1"));
+            Assert.Null(PopMailMain.M2);
         }
         finally { p.PopClose(); p.MMpWindow("hide"); }
     }
@@ -99,7 +106,7 @@ public class PopTests
             p.Connect("127.0.0.1", 11110, 0, "test", "secret");
             string uidl = p.mUIDLn("1");
             string saved = p.GetMail_Binary("1");
-            Assert.Equal(Path.Combine(Application.StartupPath, "Local", "127.0.0.1", uidl + ".txt"), saved);
+            Assert.Equal(Path.Combine(Application.StartupPath, "Local", "127.0.0.1", "test", uidl + ".txt"), saved);
             Assert.EndsWith(Plain.Replace("\r\n.", "\r\n..") + ".\r\n", File.ReadAllText(saved));
             Assert.Equal(full, p.GetMail_Binary2("1", full));
             Assert.EndsWith(Plain.Replace("\r\n.", "\r\n..") + ".\r\n", File.ReadAllText(full));

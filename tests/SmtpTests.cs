@@ -13,7 +13,8 @@ public class SmtpTests
     public void Send_delivers_into_the_maildir(int ssl)
     {
         string subject = "MMP send " + ssl + " " + Guid.NewGuid().ToString("N");
-        string file = Path.GetTempFileName();
+        // 36 characters: Mono drops the base64 padding of the name, and this one has none
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllText(file, "file attachment");
         var c = new smtpClient();
         Assert.Equal("", c.setCharset("utf-8"));
@@ -56,6 +57,7 @@ public class FileTests
         Assert.Equal("OK", f.FileWrite(Path.Combine(dir, "new", "a.txt"), "日本語\rline 2"));
         Assert.Equal("日本語\rline 2", f.FileRead(Path.Combine(dir, "new", "a.txt")));
         Assert.Equal("日本語\r\nline 2", File.ReadAllText(Path.Combine(dir, "new", "a.txt"), Encoding.GetEncoding(encoding)));
+        Assert.StartsWith("ERROR: ", f.FileRead(Path.Combine(dir, "missing.txt")));
         Directory.Delete(dir, true);
         var b = new MyBase64str(encoding);
         Assert.Equal("日本語", b.Decode64(b.Encode64("日本語")));

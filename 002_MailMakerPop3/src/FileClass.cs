@@ -32,7 +32,7 @@ namespace MailMakerPop3
 			}
 			catch (Exception ex)
 			{
-				text = ex.Message;
+				text = "ERROR: " + ex.Message;
 			}
 			return text;
 		}
@@ -44,7 +44,10 @@ namespace MailMakerPop3
 			{
 				Regex regex = new Regex("^.*[\\\\/]", RegexOptions.IgnoreCase);
 				Match match = regex.Match(path);
-				Directory.CreateDirectory(match.Value);
+				if (match.Success)
+				{
+					Directory.CreateDirectory(match.Value);
+				}
 				using (StreamWriter streamWriter = new StreamWriter(path, false, this.enc))
 				{
 					regex = new Regex("\\r\\n", RegexOptions.Singleline);

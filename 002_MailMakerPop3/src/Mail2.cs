@@ -108,7 +108,7 @@ namespace MailMakerPop3
 				Regex regex = new Regex("^[^:]*:[ \t]*([^\r\n;]+)", RegexOptions.IgnoreCase);
 				Match match = regex.Match(text);
 				string value = match.Groups[1].Value;
-				regex = new Regex("charset=(\"?)([^\r\n]*)\\1", RegexOptions.IgnoreCase);
+				regex = new Regex("charset=(\"?)([^\r\n;\"]*)\\1", RegexOptions.IgnoreCase);
 				match = regex.Match(text);
 				string text2 = match.Groups[2].Value.Replace("\r\n", string.Empty);
 				bool flag4 = text2 == string.Empty;

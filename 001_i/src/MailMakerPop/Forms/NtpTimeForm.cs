@@ -145,12 +145,13 @@ namespace MailMakerPop
         private void ThreadProc(object obj)
         {
             Param2 prm = obj as Param2;
+            System.Net.Sockets.UdpClient udp = null;
             try
             {
                 //SNTP クライアント要求 (LI = 0, VN = 3, Mode = 3)
                 byte[] ntpData = new byte[48];
                 ntpData[0] = 0x1B;
-                System.Net.Sockets.UdpClient udp = new System.Net.Sockets.UdpClient();
+                udp = new System.Net.Sockets.UdpClient();
                 udp.Client.ReceiveTimeout = 10000;
                 udp.Connect(prm.serverName, 123);
                 udp.Send(ntpData, ntpData.Length);
@@ -165,6 +166,10 @@ namespace MailMakerPop
             }
             catch (System.Exception ex)
             {
+                if (udp != null)
+                {
+                    udp.Close();
+                }
             }
         }
     }

@@ -457,10 +457,11 @@ namespace MailMakerPop
             byte[] dgram_Renamed;
             string eStr;
             string result = "0";
+            UdpClient udp = null;
 
             try
             {
-                UdpClient udp = new UdpClient(localPort);
+                udp = new UdpClient(localPort);
                 XmlMessageCodec xxx = new XmlMessageCodec();
                 eStr = xxx._write(File_Name, Script_Name, parameter);
                 xxx.DeserializeMessage(eStr);
@@ -479,6 +480,10 @@ namespace MailMakerPop
             catch (System.Exception ex)
             {
                 result = ex.Message;
+                if (udp != null)
+                {
+                    udp.Close();
+                }
             }
 
             return result;

@@ -47,7 +47,7 @@ namespace MailMakerPop3
 					Match m = re.Match( encodedtext );
 					jisBefore = m.Groups[ "Before" ].Value;
 					hexString = m.Groups[ "EmbeddedText" ].Value;
-					hexString = hexString.Replace( "=0C", "\0C" );
+					hexString = Regex.Replace( hexString, "=([0-9A-F]{2})", h => ((char)System.Convert.ToByte( h.Groups[ 1 ].Value, 16 )).ToString(), RegexOptions.IgnoreCase );
 					jisAfter  = m.Groups[ "After" ].Value;
 			
 					byte[]	Before = enc.GetBytes( hexString );
@@ -224,6 +224,9 @@ namespace MailMakerPop3
 								}
 								catch
 								{
+									byte[] buf = (byte[])retList.ToArray( typeof( byte ) );
+									sb2.Append( enc.GetString( buf ) + "=" + s );
+									retList = new ArrayList();
 								}
 							}
 						}

@@ -105,6 +105,7 @@ namespace MailMakerPop3
             }
             catch (Exception ex)
             {
+                response = ex.Message;
             }
             return response;
         }
@@ -194,7 +195,7 @@ namespace MailMakerPop3
         public String xxGetMail(String num)
         {
             // get email length and replace status window string "*" with length number
-            Regex r = new Regex(@"(?<=\+)(\d+)", RegexOptions.IgnoreCase);
+            Regex r = new Regex(@"(?<=\+OK\s+\d+\s+)(\d+)", RegexOptions.IgnoreCase);
             Match m = r.Match(GLOBAL.popx.GetListn(num));
             string length = m.Groups[1].Value;
 
@@ -220,7 +221,7 @@ namespace MailMakerPop3
                 while (true)
                 {
                     response = ReadLineSilent();
-                    if (response == ".")
+                    if (response == "." || response == null)
                     {
                         break;
                     }
@@ -271,7 +272,7 @@ namespace MailMakerPop3
         public String GetMail(String num)
         {
             // get email length and replace status window string "*" with length number
-            Regex r = new Regex(@"(?<=OK\s+)(\d+)", RegexOptions.IgnoreCase);
+            Regex r = new Regex(@"(?<=OK\s+\d+\s+)(\d+)", RegexOptions.IgnoreCase);
             Match m = r.Match(GetListn(num));
             string length = m.Groups[1].Value;
 
@@ -305,7 +306,7 @@ namespace MailMakerPop3
                 while (true)
                 {
                     response = ReadLineSilent();
-                    if (response == ".")
+                    if (response == "." || response == null)
                     {
                         break;
                     }
@@ -351,6 +352,7 @@ namespace MailMakerPop3
             byte[] buffer = new byte[4096];
             StringBuilder messageData = new StringBuilder();
             int bytesRead = -1;
+            System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
 
             do
             {
@@ -377,7 +379,6 @@ namespace MailMakerPop3
                 // Use Decoder class to convert from bytes to UTF8
                 // in case a character spans two buffers.
 
-                System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                 char[] chars = new char[decoder.GetCharCount(buffer, 0, bytesRead)];
                 decoder.GetChars(buffer, 0, bytesRead, chars, 0);
                  string sParsedString = new string(chars);
@@ -415,7 +416,7 @@ namespace MailMakerPop3
             do
             {
                 response = getSTAT();
-            } while (!response.StartsWith("+OK"));
+            } while (response != null && !response.StartsWith("+OK") && !response.StartsWith("-ERR"));
             return messageData.ToString();
         }
 
@@ -538,7 +539,7 @@ namespace MailMakerPop3
 
             // Do a regex to count emails correctly
 
-            Regex r1 = new Regex(@"(?<=\d+\s+)(\d+)", RegexOptions.IgnoreCase); // take total int not connection int
+            Regex r1 = new Regex(@"(\d+)$", RegexOptions.IgnoreCase); // take total int not connection int
             Match m1 = r1.Match(GLOBAL.fm1.label2.Text);
             string totalmailnumber = m1.Groups[0].Value;
 
@@ -555,17 +556,17 @@ namespace MailMakerPop3
             string directory = Path.Combine(Application.StartupPath, "Local", GLOBAL.dirHost, GLOBAL.dirUser);
             Directory.CreateDirectory(directory);
             String UIDLdir = GLOBAL.UIDL;
-            UIDLdir = UIDLdir.Replace(@"\", @"%2F");
-            UIDLdir = UIDLdir.Replace(@"*", @"%21");
-            UIDLdir = UIDLdir.Replace(@"/", @"%2A");
-            UIDLdir = UIDLdir.Replace(@"!", @"%2F");
-            UIDLdir = UIDLdir.Replace("+", @"%24");
-            UIDLdir = UIDLdir.Replace("$", @"%2B");
+            UIDLdir = UIDLdir.Replace(@"\", @"%5C");
+            UIDLdir = UIDLdir.Replace(@"*", @"%2A");
+            UIDLdir = UIDLdir.Replace(@"/", @"%2F");
+            UIDLdir = UIDLdir.Replace(@"!", @"%21");
+            UIDLdir = UIDLdir.Replace("+", @"%2B");
+            UIDLdir = UIDLdir.Replace("$", @"%24");
             UIDLdir = UIDLdir.Replace("?", @"%3F");
-            UIDLdir = UIDLdir.Replace(@"'", @"%60");
+            UIDLdir = UIDLdir.Replace(@"'", @"%27");
             UIDLdir = UIDLdir.Replace(@",", @"%2C");
-            UIDLdir = UIDLdir.Replace(@"`", @"%27");
-            UIDLdir = UIDLdir.Replace(@":", @"%3B");
+            UIDLdir = UIDLdir.Replace(@"`", @"%60");
+            UIDLdir = UIDLdir.Replace(@":", @"%3A");
 
             using (FileStream input = new FileStream(Path.Combine(directory, UIDLdir + ".txt"), FileMode.Create))
             {
@@ -599,6 +600,7 @@ namespace MailMakerPop3
                             catch (Exception ex)
                             {
                                 response = ex.Message;
+                                av = 0;
                             }
                         }
                         else
@@ -654,7 +656,7 @@ namespace MailMakerPop3
                             }
 
                             Regex rx = new Regex(@"^-ERR", RegexOptions.IgnoreCase);
-                            Match mx = rx.Match(response);
+                            Match mx = rx.Match(d2);
                             if (mx.Value != string.Empty)
                             {
                                 av = 0;
@@ -718,7 +720,7 @@ namespace MailMakerPop3
 
             // Do a regex to count emails correctly
 
-            Regex r1 = new Regex(@"(?<=\d+\s+)(\d+)", RegexOptions.IgnoreCase); // take total int not connection int
+            Regex r1 = new Regex(@"(\d+)$", RegexOptions.IgnoreCase); // take total int not connection int
             Match m1 = r1.Match(GLOBAL.fm1.label2.Text);
             string totalmailnumber = m1.Groups[0].Value;
 
@@ -765,6 +767,7 @@ namespace MailMakerPop3
                             catch (Exception ex)
                             {
                                 response = ex.Message;
+                                av = 0;
                             }
                         }
                         else
@@ -820,7 +823,7 @@ namespace MailMakerPop3
                             }
 
                             Regex rx = new Regex(@"^-ERR", RegexOptions.IgnoreCase);
-                            Match mx = rx.Match(response);
+                            Match mx = rx.Match(d2);
                             if (mx.Value != string.Empty)
                             {
                                 av = 0;
@@ -888,7 +891,7 @@ namespace MailMakerPop3
 
             // Do a regex to count emails correctly
 
-            Regex r1 = new Regex(@"(?<=\d+\s+)(\d+)", RegexOptions.IgnoreCase); // take total int not connection int
+            Regex r1 = new Regex(@"(\d+)$", RegexOptions.IgnoreCase); // take total int not connection int
             Match m1 = r1.Match(GLOBAL.fm1.label2.Text);
             string totalmailnumber = m1.Groups[0].Value;
 
@@ -896,9 +899,11 @@ namespace MailMakerPop3
 
             GLOBAL.fm1.label2.Refresh();
 
+            System.Text.Decoder decoder = (enc == "" ? GLOBAL.enc : System.Text.Encoding.GetEncoding(enc)).GetDecoder();
             SendLine("RETR " + num);
             response = "";
             byte[] p1 = new byte[1400];
+            char[] chars = new char[p1.Length * 2];
             StringBuilder builder = new StringBuilder();
             int av = 0;
 
@@ -929,6 +934,7 @@ namespace MailMakerPop3
                         catch (Exception ex)
                         {
                             response = ex.Message;
+                            av = 0;
                         }
                     }
                     else
@@ -955,7 +961,7 @@ namespace MailMakerPop3
                     try
                     {
                         d3 = d2;
-                        d2 = (enc == "" ? GLOBAL.enc : System.Text.Encoding.GetEncoding(enc)).GetString(p1, 0, av);
+                        d2 = new string(chars, 0, decoder.GetChars(p1, 0, av, chars, 0));
                         builder.Append(d2);
 
                         if (d1 == d2)
@@ -976,7 +982,7 @@ namespace MailMakerPop3
                         }
 
                         Regex rx = new Regex(@"^-ERR", RegexOptions.IgnoreCase);
-                        Match mx = rx.Match(response);
+                        Match mx = rx.Match(d2);
                         if (mx.Value != string.Empty)
                         {
                             av = 0;
@@ -985,11 +991,11 @@ namespace MailMakerPop3
                         }
 
                         d4 = d3 + d2;
-                        Regex rxd4 = new Regex(@"\r\n\.(\r\n)$", RegexOptions.IgnoreCase);
+                        Regex rxd4 = new Regex(@"\n\.(\r\n)$", RegexOptions.IgnoreCase);
                         MatchCollection mclistd4 = rxd4.Matches(d4);
                         if (mclistd4.Count != 0)
                         {
-                            rxd4 = new Regex(@"(\r\n)", RegexOptions.Singleline);
+                            rxd4 = new Regex(@"(\r?\n)", RegexOptions.Singleline);
                             string sd4 = rxd4.Replace(mclistd4[0].Value, string.Empty);
                             if (sd4 == ".")
                             {

@@ -30,7 +30,9 @@ namespace MailMakerPop3
 		public string SetMailForReprocess(string mailtext){
 			try{
 				M2 = new Mail2(mailtext);
-			}catch{
+			}catch(Exception Ex){
+				M2 = null;
+				return Ex.Message;
 			}
 			return "Information Line:OK";
 		}
@@ -66,7 +68,7 @@ namespace MailMakerPop3
 					if(ContentTransferEncoding != "base64")
 					{
 						
-					if(Charset != "us-ascii" || Charset != "")
+					if(Charset != "us-ascii" && Charset != "")
 					{
 						if(ContentTransferEncoding == "8bit" && Charset != string.Empty)
 						{
@@ -83,7 +85,8 @@ namespace MailMakerPop3
 			}
 			catch(Exception Ex)
 			{
-				string st = Ex.Message;
+				strMail = Ex.Message;
+				M2 = null;
 			}
 				
 			
@@ -824,7 +827,7 @@ namespace MailMakerPop3
 			Regex r2 = new Regex( @"(?<host>)@.*" , RegexOptions.IgnoreCase | RegexOptions.Singleline );
 			Match mt3 = r2.Match(username);
             	
-			GLOBAL.dirUser = r.Replace(mt3.Value, @"");
+			GLOBAL.dirUser = r2.Replace(username, @"");
 
 if(SSL == 1){
 	GLOBAL.SSLBoolean = true;
@@ -915,6 +918,11 @@ else
 					if(tReturn.StartsWith(GLOBAL.ETerminationOK))
 					{
 						tReturn = GLOBAL.ETerminationOK;
+					}
+					else
+					{
+						tPmc2.Close();
+						tPmc2 = null;
 					}
 
 				}
