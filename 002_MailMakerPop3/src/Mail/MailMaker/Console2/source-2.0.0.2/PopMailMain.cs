@@ -825,7 +825,6 @@ namespace MailMakerPop3
 			GLOBAL.dirHost = r.Replace(hostname, @"");
 			            	
 			Regex r2 = new Regex( @"(?<host>)@.*" , RegexOptions.IgnoreCase | RegexOptions.Singleline );
-			Match mt3 = r2.Match(username);
             	
 			GLOBAL.dirUser = r2.Replace(username, @"");
 
