@@ -22,8 +22,7 @@ namespace MailMakerPop3
 					text = streamReader.ReadToEnd();
 					streamReader.Close();
 					Regex regex = new Regex("\\r\\n", RegexOptions.Singleline);
-					bool flag = regex.IsMatch(text);
-					if (flag)
+					if (regex.IsMatch(text))
 					{
 						regex = new Regex("\\r\\n", RegexOptions.Singleline);
 						text = regex.Replace(text, "\r");
@@ -51,8 +50,7 @@ namespace MailMakerPop3
 				using (StreamWriter streamWriter = new StreamWriter(path, false, this.enc))
 				{
 					regex = new Regex("\\r\\n", RegexOptions.Singleline);
-					bool flag = regex.IsMatch(TEXT);
-					if (!flag)
+					if (!regex.IsMatch(TEXT))
 					{
 						regex = new Regex("\\r", RegexOptions.Singleline);
 						TEXT = regex.Replace(TEXT, "\r\n");

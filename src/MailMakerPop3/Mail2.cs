@@ -11,8 +11,7 @@ namespace MailMakerPop3
 		public Mail2(string mail2txt)
 		{
 			Regex regex = new Regex("\\r\\n", RegexOptions.Singleline);
-			bool flag = regex.IsMatch(mail2txt);
-			if (!flag)
+			if (!regex.IsMatch(mail2txt))
 			{
 				regex = new Regex("\\r", RegexOptions.Singleline);
 				mail2txt = regex.Replace(mail2txt, "\r\n");
@@ -58,35 +57,25 @@ namespace MailMakerPop3
 		public void MakeMultipartArryList()
 		{
 			this.MailBodyMultipartList.Clear();
-			this.roboutyArrayList(this.preMailHeaderText);
-			ArrayList arrayList = new ArrayList();
-			int num;
+			this.splitMultipart(this.preMailHeaderText);
+			ArrayList parts = new ArrayList();
+			int splitCount;
 			do
 			{
-				num = 0;
-				arrayList.Clear();
+				splitCount = 0;
+				parts.Clear();
 				for (int i = 0; i < this.MailBodyMultipartList.Count; i++)
 				{
-					arrayList.Add(this.MailBodyMultipartList[i].ToString());
-					bool flag = i >= this.MailBodyMultipartList.Count;
-					if (flag)
-					{
-						break;
-					}
+					parts.Add(this.MailBodyMultipartList[i].ToString());
 				}
 				this.MailBodyMultipartList.Clear();
-				for (int j = 0; j < arrayList.Count; j++)
+				for (int j = 0; j < parts.Count; j++)
 				{
-					num += this.roboutyArrayList(arrayList[j].ToString());
-					bool flag2 = j >= arrayList.Count;
-					if (flag2)
-					{
-						break;
-					}
+					splitCount += this.splitMultipart(parts[j].ToString());
 				}
 			}
-			while (num > 0);
-			arrayList.Clear();
+			while (splitCount > 0);
+			parts.Clear();
 			this.headerArrayList.Clear();
 			this.BodyArrayList.Clear();
 			this.ContentTypeArrayList.Clear();
@@ -95,127 +84,109 @@ namespace MailMakerPop3
 			for (int k = 0; k < this.MailBodyMultipartList.Count; k++)
 			{
 				this.analyzeHeaderBody(this.MailBodyMultipartList[k].ToString());
-				bool flag3 = k >= this.MailBodyMultipartList.Count;
-				if (flag3)
-				{
-					break;
-				}
 			}
 			for (int l = 0; l < this.headerArrayList.Count; l++)
 			{
 				MailHeader2 mailHeader = new MailHeader2(this.headerArrayList[l].ToString());
-				string text = mailHeader["Content-Type"][0];
+				string contentTypeField = mailHeader["Content-Type"][0];
 				Regex regex = new Regex("^[^:]*:[ \t]*([^\r\n;]+)", RegexOptions.IgnoreCase);
-				Match match = regex.Match(text);
-				string value = match.Groups[1].Value;
+				Match match = regex.Match(contentTypeField);
+				string contentType = match.Groups[1].Value;
 				regex = new Regex("charset=(\"?)([^\r\n;\"]*)\\1", RegexOptions.IgnoreCase);
-				match = regex.Match(text);
-				string text2 = match.Groups[2].Value.Replace("\r\n", string.Empty);
-				bool flag4 = text2 == string.Empty;
-				if (flag4)
+				match = regex.Match(contentTypeField);
+				string charset = match.Groups[2].Value.Replace("\r\n", string.Empty);
+				if (charset == string.Empty)
 				{
 					regex = new Regex("name=([^\r\n]*)", RegexOptions.IgnoreCase);
-					match = regex.Match(text);
-					text2 = match.Groups[2].Value.Replace("\r\n", string.Empty);
+					match = regex.Match(contentTypeField);
+					charset = match.Groups[2].Value.Replace("\r\n", string.Empty);
 				}
-				bool flag5 = text2.ToLower() == "\"iso-2022-jp\"";
-				if (flag5)
+				if (charset.ToLower() == "\"iso-2022-jp\"")
 				{
-					text2 = "ISO-2022-JP";
+					charset = "ISO-2022-JP";
 				}
-				string text3 = mailHeader["Content-Transfer-Encoding"][0];
+				string transferEncodingField = mailHeader["Content-Transfer-Encoding"][0];
 				regex = new Regex("^[^:]*:[ \t]*([^\r\n;]+)", RegexOptions.IgnoreCase);
-				match = regex.Match(text3);
-				string value2 = match.Groups[1].Value;
-				this.ContentTypeArrayList.Add(value);
-				this.CharsetArrayList.Add(text2);
-				this.ContentTransferEncodingArrayList.Add(value2);
-				bool flag6 = l >= this.headerArrayList.Count;
-				if (flag6)
-				{
-					break;
-				}
+				match = regex.Match(transferEncodingField);
+				string transferEncoding = match.Groups[1].Value;
+				this.ContentTypeArrayList.Add(contentType);
+				this.CharsetArrayList.Add(charset);
+				this.ContentTransferEncodingArrayList.Add(transferEncoding);
 			}
 			GLOBAL.fmail.listView1.Items.Clear();
-			int num2 = 0;
-			foreach (string text4 in this.ContentTypeArrayList)
+			int row = 0;
+			foreach (string contentType in this.ContentTypeArrayList)
 			{
-				string text5 = this.headerArrayList[num2].ToString();
-				string text6 = this.BodyArrayList[num2].ToString();
-				string text7 = this.CharsetArrayList[num2].ToString();
-				string text8 = this.ContentTransferEncodingArrayList[num2].ToString();
+				string header = this.headerArrayList[row].ToString();
+				string body = this.BodyArrayList[row].ToString();
+				string charset = this.CharsetArrayList[row].ToString();
+				string transferEncoding = this.ContentTransferEncodingArrayList[row].ToString();
 				string[] items = new string[]
 				{
-					text4,
-					text7,
-					text8,
-					text5,
-					text6
+					contentType,
+					charset,
+					transferEncoding,
+					header,
+					body
 				};
 				GLOBAL.fmail.listView1.Items.Add(new ListViewItem(items));
-				num2++;
+				row++;
 			}
 		}
 
-		private int roboutyArrayList(string tmpstr)
+		private int splitMultipart(string tmpstr)
 		{
 			Regex regex = new Regex("^[ \t]*(.*?\r\n\r\n)(.*)$", RegexOptions.Singleline);
 			Match match = regex.Match(tmpstr);
-			string value = match.Groups[1].Value;
-			value = Regex.Replace(value, "\r\n[ \t]+", " ");
-			string value2 = match.Groups[2].Value;
+			string header = match.Groups[1].Value;
+			header = Regex.Replace(header, "\r\n[ \t]+", " ");
+			string body = match.Groups[2].Value;
 			regex = new Regex("Content-Type:[ \t]*multipart/.*?\\b(?:boundary=)([^\r\n\"]*)", RegexOptions.IgnoreCase);
-			match = regex.Match(value);
-			bool flag = match.Groups[1].Value == string.Empty;
-			if (flag)
+			match = regex.Match(header);
+			if (match.Groups[1].Value == string.Empty)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/.*?\\bboundary=\"(.*?)\"", RegexOptions.IgnoreCase);
-				match = regex.Match(value);
+				match = regex.Match(header);
 			}
-			bool flag2 = match.Groups[1].Value == string.Empty;
-			if (flag2)
+			if (match.Groups[1].Value == string.Empty)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/.*?\\b(?:boundary=)(.*)", RegexOptions.IgnoreCase);
-				match = regex.Match(value);
+				match = regex.Match(header);
 			}
-			bool flag3 = match.Groups[1].Value == string.Empty;
-			if (flag3)
+			if (match.Groups[1].Value == string.Empty)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/mixed;\\s+name=\"(.*?)\";?", RegexOptions.IgnoreCase);
-				match = regex.Match(value);
+				match = regex.Match(header);
 			}
-			bool flag4 = match.Groups[1].Value == string.Empty;
-			if (flag4)
+			if (match.Groups[1].Value == string.Empty)
 			{
 				regex = new Regex("Content-Type:[ \t]*multipart/related;\\s+name=\"(.*?)\";?", RegexOptions.IgnoreCase);
-				match = regex.Match(value);
+				match = regex.Match(header);
 			}
 			int result = 0;
-			bool flag5 = match.Groups[1].Value != string.Empty;
-			if (flag5)
+			if (match.Groups[1].Value != string.Empty)
 			{
 				result = 1;
-				string text = match.Groups[1].Value.Replace("\r\n", string.Empty);
-				text = text.Replace("?", "\\?");
-				text = text.Replace("(", "\\(");
-				text = text.Replace(")", "\\)");
-				text = text.Replace(" ", "\\ ");
-				text = text.Replace("]", "\\]");
-				text = text.Replace("{", "\\{");
-				text = text.Replace("}", "\\}");
-				text = text.Replace("^", "\\^");
-				text = text.Replace("$", "\\$");
-				text = text.Replace("+", "\\+");
-				text = text.Replace("*", "\\*");
-				text = text.Replace(".", "\\.");
-				text = text.Replace("|", "\\|");
-				string pattern = "(?:-*" + text + "\r\n(.*?)\r\n)+-*" + text + "-*";
+				string boundary = match.Groups[1].Value.Replace("\r\n", string.Empty);
+				boundary = boundary.Replace("?", "\\?");
+				boundary = boundary.Replace("(", "\\(");
+				boundary = boundary.Replace(")", "\\)");
+				boundary = boundary.Replace(" ", "\\ ");
+				boundary = boundary.Replace("]", "\\]");
+				boundary = boundary.Replace("{", "\\{");
+				boundary = boundary.Replace("}", "\\}");
+				boundary = boundary.Replace("^", "\\^");
+				boundary = boundary.Replace("$", "\\$");
+				boundary = boundary.Replace("+", "\\+");
+				boundary = boundary.Replace("*", "\\*");
+				boundary = boundary.Replace(".", "\\.");
+				boundary = boundary.Replace("|", "\\|");
+				string pattern = "(?:-*" + boundary + "\r\n(.*?)\r\n)+-*" + boundary + "-*";
 				regex = new Regex(pattern, RegexOptions.Singleline);
-				match = regex.Match(value2);
+				match = regex.Match(body);
 				for (int i = 0; i < match.Groups[1].Captures.Count; i++)
 				{
-					bool flag6 = match.Groups[1].Captures[i].Value != string.Empty;
-					if (flag6)
+					if (match.Groups[1].Captures[i].Value != string.Empty)
 					{
 						this.MailBodyMultipartList.Add(match.Groups[1].Captures[i].Value);
 					}
@@ -232,11 +203,11 @@ namespace MailMakerPop3
 		{
 			Regex regex = new Regex("^[ \t]*(.*?\r\n\r\n)(.*)$", RegexOptions.Singleline);
 			Match match = regex.Match(tmpstr);
-			string value = match.Groups[1].Value;
-			value = Regex.Replace(value, "\r\n[ \t]+", " ");
-			string value2 = match.Groups[2].Value;
-			this.headerArrayList.Add(value);
-			this.BodyArrayList.Add(value2);
+			string header = match.Groups[1].Value;
+			header = Regex.Replace(header, "\r\n[ \t]+", " ");
+			string body = match.Groups[2].Value;
+			this.headerArrayList.Add(header);
+			this.BodyArrayList.Add(body);
 		}
 
 		private string preMailHeaderText;

@@ -25,11 +25,9 @@ namespace MailMakerPop3
 			get
 			{
 				string text = Regex.Replace(this.MailHeaderText, "\r\n[ \t]+", " ");
-				bool flag = name != null && name != string.Empty;
-				if (flag)
+				if (name != null && name != string.Empty)
 				{
-					bool flag2 = !name.EndsWith(":");
-					if (flag2)
+					if (!name.EndsWith(":"))
 					{
 						name += ":";
 					}
@@ -40,20 +38,18 @@ namespace MailMakerPop3
 					name = null;
 				}
 				ArrayList arrayList = new ArrayList();
-				string[] array = text.Replace("\r\n", "\n").Split(new char[]
+				string[] lines = text.Replace("\r\n", "\n").Split(new char[]
 				{
 					'\n'
 				});
-				foreach (string text2 in array)
+				foreach (string line in lines)
 				{
-					bool flag3 = name == null || text2.ToLower().StartsWith(name);
-					if (flag3)
+					if (name == null || line.ToLower().StartsWith(name))
 					{
-						arrayList.Add(text2);
+						arrayList.Add(line);
 					}
 				}
-				bool flag4 = arrayList.Count == 0;
-				if (flag4)
+				if (arrayList.Count == 0)
 				{
 					arrayList.Add(string.Empty);
 				}
@@ -70,13 +66,11 @@ namespace MailMakerPop3
 			{
 				regex = new Regex("^(.*?)=\\?(.*?)\\?(.*?)\\?(.*?)\\?=(.*)$");
 				match = regex.Match(encodedtext);
-				bool flag = match.Groups[2].Value == string.Empty || match.Groups[3].Value == string.Empty || match.Groups[4].Value == string.Empty;
-				if (flag)
+				if (match.Groups[2].Value == string.Empty || match.Groups[3].Value == string.Empty || match.Groups[4].Value == string.Empty)
 				{
 					regex = new Regex("\u001b\\$.*?\u001b.*");
 					MatchCollection matchCollection = regex.Matches(encodedtext);
-					bool flag2 = matchCollection.Count != 0;
-					if (flag2)
+					if (matchCollection.Count != 0)
 					{
 						byte[] bytes = Encoding.ASCII.GetBytes(encodedtext);
 						text += Encoding.GetEncoding("iso-2022-jp").GetString(bytes);
@@ -89,8 +83,7 @@ namespace MailMakerPop3
 				else
 				{
 					string prefix = match.Groups[1].Value;
-					bool flag3 = prefix != " ";
-					if (flag3)
+					if (prefix != " ")
 					{
 						text += prefix;
 					}
@@ -128,8 +121,7 @@ namespace MailMakerPop3
 							s = regex.Replace(s, string.Empty);
 							Regex escapeRegex = new Regex("\u001b\\$.*?\u001b.*");
 							MatchCollection escapeMatches = escapeRegex.Matches(s);
-							bool flag4 = escapeMatches.Count != 0;
-							if (flag4)
+							if (escapeMatches.Count != 0)
 							{
 								byte[] bytes2 = Encoding.ASCII.GetBytes(s);
 								s = Encoding.GetEncoding("iso-2022-jp").GetString(bytes2);
@@ -147,17 +139,7 @@ namespace MailMakerPop3
 						text += s;
 						break;
 					default:
-						text = string.Concat(new string[]
-						{
-							text,
-							" ERROR :Encode=",
-							charset,
-							" ",
-							match.Groups[3].Value,
-							" ",
-							match.Groups[4].Value,
-							" "
-						});
+						text = text + " ERROR :Encode=" + charset + " " + match.Groups[3].Value + " " + match.Groups[4].Value + " ";
 						break;
 					}
 				}

@@ -12,14 +12,12 @@ namespace MailMakerPop3
 
 		public string Encode64(string str)
 		{
-			string base64String = Convert.ToBase64String(this.encClass.GetBytes(str));
-			return base64String;
+			return Convert.ToBase64String(this.encClass.GetBytes(str));
 		}
 
 		public string Decode64(string str)
 		{
-			string @string = this.encClass.GetString(Convert.FromBase64String(str));
-			return @string;
+			return this.encClass.GetString(Convert.FromBase64String(str));
 		}
 
 		private Encoding encClass;
