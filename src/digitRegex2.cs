@@ -37,11 +37,7 @@ class digitRegex2
     public string SetOp(string Sr, string op, RegexOptions ro)
     {
         Regex tRegex = new Regex(Sr, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        if ((tRegex.IsMatch(op)))
-        {
-            ro = ro;
-        }
-        else
+        if ((tRegex.IsMatch(op) == false))
         {
             ro = RegexOptions.None;
         }
@@ -119,11 +115,11 @@ class digitRegex2
     public string MatchX(string StrRegex, string source)
     {
         ////改行コードを正規化します
-        Regex r2 = new Regex("" + (char)13 + "" + (char)10 + "", RegexOptions.Singleline);
+        Regex r2 = new Regex("\r\n", RegexOptions.Singleline);
         if ((r2.IsMatch(source) == false))
         {
-            r2 = new Regex("" + (char)13 + "", RegexOptions.Singleline);
-            source = r2.Replace(source, "" + (char)13 + "" + (char)10 + "");
+            r2 = new Regex("\r", RegexOptions.Singleline);
+            source = r2.Replace(source, "\r\n");
         }
 
 
@@ -157,11 +153,11 @@ class digitRegex2
     public string EnsureCrLf(string source)
     {
         //改行コードを正規化します
-        Regex r2 = new Regex("" + (char)13 + "" + (char)10 + "", RegexOptions.Singleline);
+        Regex r2 = new Regex("\r\n", RegexOptions.Singleline);
         if ((r2.IsMatch(source) == false))
         {
-            r2 = new Regex("" + (char)13 + "", RegexOptions.Singleline);
-            source = r2.Replace(source, "" + (char)13 + "" + (char)10 + "");
+            r2 = new Regex("\r", RegexOptions.Singleline);
+            source = r2.Replace(source, "\r\n");
         }
         IDisposable disposable = r2 as IDisposable;
         if (disposable != null)
@@ -173,19 +169,18 @@ class digitRegex2
 
     public string NormalizeToCr(string source)
     {
-        bool T = true;
         //改行コードを正規化します
-        Regex r2 = new Regex("" + (char)13 + "" + (char)10 + "", RegexOptions.Singleline);
-        if ((r2.IsMatch(source) == T))
+        Regex r2 = new Regex("\r\n", RegexOptions.Singleline);
+        if ((r2.IsMatch(source) == true))
         {
-            r2 = new Regex("" + (char)13 + "" + (char)10 + "", RegexOptions.Singleline);
-            source = r2.Replace(source, "" + (char)13 + "");
+            r2 = new Regex("\r\n", RegexOptions.Singleline);
+            source = r2.Replace(source, "\r");
         }
-        r2 = new Regex("" + (char)10 + "", RegexOptions.Singleline);
-        if ((r2.IsMatch(source) == T))
+        r2 = new Regex("\n", RegexOptions.Singleline);
+        if ((r2.IsMatch(source) == true))
         {
-            r2 = new Regex("" + (char)10 + "", RegexOptions.Singleline);
-            source = r2.Replace(source, "" + (char)13 + "");
+            r2 = new Regex("\n", RegexOptions.Singleline);
+            source = r2.Replace(source, "\r");
         }
 
         IDisposable disposable = r2 as IDisposable;
