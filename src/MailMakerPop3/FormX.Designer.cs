@@ -123,7 +123,7 @@ namespace MailMakerPop3
 		{
 			for (int i = 1000; i >= 0; i--)
 			{
-				base.Opacity = (double)i / 100.0;
+				base.Opacity = i / 100.0;
 			}
 		}
 

@@ -204,7 +204,7 @@ namespace MailMakerPop3
             d = int.Parse(length);
 
 
-            double counter1 = 0; ;
+            double counter1 = 0;
             double dvideMe = d;
 
 
@@ -281,7 +281,7 @@ namespace MailMakerPop3
             d = int.Parse(length);
 
 
-            double counter1 = 0; ;
+            double counter1 = 0;
             double dvideMe = d;
             r = new Regex(@"(?<=OK\s+)(\d+)", RegexOptions.IgnoreCase);
             m = r.Match(getSTAT());
@@ -381,7 +381,6 @@ namespace MailMakerPop3
 
                 char[] chars = new char[decoder.GetCharCount(buffer, 0, bytesRead)];
                 decoder.GetChars(buffer, 0, bytesRead, chars, 0);
-                 string sParsedString = new string(chars);
                 messageData.Append(chars);
                 // Check for EOM.
             } while (sslStream.CanRead && (messageData.ToString().IndexOf("\r\n.\r\n") == -1 && bytesRead != 0));
@@ -391,10 +390,6 @@ namespace MailMakerPop3
                 try
                 {
                     bytesRead = sslStream.Read(buffer, 0, buffer.Length);
-                    System.Text.Decoder decoderTemp = System.Text.Encoding.UTF8.GetDecoder();
-                    char[] charsTemp = new char[decoderTemp.GetCharCount(buffer, 0, bytesRead)];
-                    decoderTemp.GetChars(buffer, 0, bytesRead, charsTemp, 0);
-                    string sParsedTempString = new string(charsTemp);
                 }
                 catch
                 {
@@ -595,7 +590,7 @@ namespace MailMakerPop3
                         {
                             try
                             {
-                                av = _SSLstream.Read(p1, 0, 1400);
+                                av = _SSLstream.Read(p1, 0, p1.Length);
                             }
                             catch (Exception ex)
                             {
@@ -605,7 +600,7 @@ namespace MailMakerPop3
                         }
                         else
                         {
-                            av = _tcpClient.GetStream().Read(p1, 0, 1400);
+                            av = _tcpClient.GetStream().Read(p1, 0, p1.Length);
                         }
 
                         d = d - av;
@@ -762,7 +757,7 @@ namespace MailMakerPop3
                         {
                             try
                             {
-                                av = _SSLstream.Read(p1, 0, 1400);
+                                av = _SSLstream.Read(p1, 0, p1.Length);
                             }
                             catch (Exception ex)
                             {
@@ -772,7 +767,7 @@ namespace MailMakerPop3
                         }
                         else
                         {
-                            av = _tcpClient.GetStream().Read(p1, 0, 1400);
+                            av = _tcpClient.GetStream().Read(p1, 0, p1.Length);
                         }
 
                         d = d - av;
@@ -929,7 +924,7 @@ namespace MailMakerPop3
                     {
                         try
                         {
-                            av = _SSLstream.Read(p1, 0, 1400);
+                            av = _SSLstream.Read(p1, 0, p1.Length);
                         }
                         catch (Exception ex)
                         {
@@ -939,7 +934,7 @@ namespace MailMakerPop3
                     }
                     else
                     {
-                        av = _tcpClient.GetStream().Read(p1, 0, 1400);
+                        av = _tcpClient.GetStream().Read(p1, 0, p1.Length);
                     }
 
                     d = d - av;
